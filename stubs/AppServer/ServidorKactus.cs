@@ -27,7 +27,7 @@ namespace AppServer
         public static ServiceHost Iniciar(int puerto)
         {
             var host = new ServiceHost(typeof(ServidorKactus));
-            host.AddServiceEndpoint(typeof(IKNmPgnmgWCF), new NetTcpBinding(SecurityMode.None),
+            host.AddServiceEndpoint(typeof(IKNmPgnmgWCF), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://localhost:" + puerto + "/IKNmPgnmgWCF");
             host.Open();
             return host;
