@@ -367,9 +367,7 @@ namespace KNmPgnmgBD
             try
             {
                 object[] dataIn = (object[])pDataIN;
-                int resultado = com.GenerarRMT(dataIn);
-
-                return resultado;
+                return com.GenerarRMT(dataIn);
             }
             catch (FaultException e)
             {
@@ -462,8 +460,7 @@ namespace KNmPgnmgBD
 
             g_valueA = valueA;
             g_valueB = valueB;         
-            var channel = new ServiceWrapper<IKNmPgnmgWCF>(valueA, valueB).Channel;
-            com = (IKNmPgnmgWCF)channel;
+            com = new ServiceWrapper<IKNmPgnmgWCF>(valueA, valueB).Channel;
 
         }
         private void OnChannelFaulted(object sender, EventArgs e)
