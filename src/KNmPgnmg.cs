@@ -13,8 +13,8 @@ namespace KNmPgnmgBD
     public class KNmPgnmg : IProgramAccess, Midas.IAppServer, IDisposable
     {
         private IKNmPgnmgWCF com; private object g_data_in; private object g_data_out; private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KNmPgnmg()
@@ -450,7 +450,7 @@ namespace KNmPgnmgBD
         private void InicializaServer()
         {
             
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
 
@@ -458,8 +458,8 @@ namespace KNmPgnmgBD
         }
         public void Set_Appserver(string valueA, string valueB) {
 
-            g_valueA = valueA;
-            g_valueB = valueB;         
+            g_servidor = valueA;
+            g_puerto = valueB;         
             com = new ServiceWrapper<IKNmPgnmgWCF>(valueA, valueB).Channel;
 
         }

@@ -6,11 +6,10 @@ namespace KactusDiscovery
     {
         private readonly ChannelFactory<T> factory;
 
-        //valueA es el servidor de aplicaciones y valueB su puerto.
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.Transport),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+                new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name));
         }
 
         public T Channel
